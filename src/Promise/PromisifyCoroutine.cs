@@ -1,0 +1,65 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Taldavex.Promise
+{
+    public class PromisifyCoroutine<T> : Deferred<T>
+    {
+        IEnumerator mCoroutine;
+        T mLastValue;
+
+        public PromisifyCoroutine(IEnumerator coroutine)
+            : base("Coroutine", null)
+        {
+            mCoroutine = coroutine;
+        }
+
+        public T CurrentValue
+        {
+            get { return mLastValue; }
+        }
+            
+        /// <summary>
+        /// Steps the coroutine once under Lock; returns true without stepping once completed. An
+        /// exception rejects, and end of the routine resolves with the last yielded value.
+        /// </summary>
+        public override bool MoveNext()
+        {
+            lock (Lock)
+            {
+                if (Completed) return true;
+    
+                bool result = false;
+
+                bool hasException = false;
+                try{
+                	result = mCoroutine.MoveNext();
+
+				}catch(Exception ex){
+					Reject(ex,null);
+					hasException = true;
+				}
+
+                if (!result)
+                {
+                    Resolve(mLastValue, null);
+                }
+                else if (!hasException)
+                {
+                    // Current must be castable to T, otherwise the cast throws.
+                    mLastValue = (T)mCoroutine.Current;
+                }
+
+                // Callbacks run inside the lock, only after completion.
+                if (Completed) DequeueCallbacks();
+                return result;
+            }
+        }
+
+        public override void Reset()
+        {
+            mCoroutine.Reset();
+        }
+    }
+}
