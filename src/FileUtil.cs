@@ -150,6 +150,10 @@ namespace Taldavex
 			return deferred;
 		}
 
+		public static Functional.Exceptional<string> Load(this IContext ctx, string relativePath) {
+			return ctx.Load(relativePath, data => Encoding.UTF8.GetString(data));
+		}
+
 		public static IPromise<string> LoadAsync(this IContext ctx, string relativePath) {
 			Deferred<string> deferred = new Deferred<string>();
 			ThreadPool.QueueUserWorkItem(state => deferred.Complete(ctx.Load(relativePath)));

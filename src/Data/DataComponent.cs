@@ -12,6 +12,14 @@ namespace Taldavex.Data
         protected IDictionary<string, IDatum> mDatums;
 
         /// <summary>
+        /// Copies the data in; the datums are made on first use.
+        /// </summary>
+        public DataComponent(IDictionary<string, object> data = null) : base(data ?? new Dictionary<string, object>())
+        {
+            mDatums = new Dictionary<string, IDatum>();
+        }
+
+        /// <summary>
         /// Never called; it names generic instantiations so ahead-of-time compilation generates
         /// them.
         /// </summary>

@@ -25,7 +25,7 @@ namespace Taldavex.Promise
         /// A negative maxIterations repeats without limit; zero runs nothing. Each pass waits the
         /// delay after func's promise, then schedules the next, e.g. 3 runs func three times.
         /// </summary>
-        public static void LoopPromise( this Taldavex.Promise.IContext ctx, Func<IPromise> func, TimeSpan delayBetweenIterations, int maxIterations = -1) {
+        public static void LoopPromise( this Taldavex.IContext ctx, Func<IPromise> func, TimeSpan delayBetweenIterations, int maxIterations = -1) {
             if (maxIterations == 0) return;
             func().Delay(delayBetweenIterations).Then(() => ctx.LoopPromise(func, delayBetweenIterations, maxIterations < 0 ? maxIterations : maxIterations-=1)).Done(ctx, 0f, "loopPromise", null, true);
         }

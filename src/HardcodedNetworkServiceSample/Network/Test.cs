@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Taldavex;
-using Taldavex.Extensions;
-using Taldavex.Logging;
-using Taldavex.Logging.Extensions;
 using Taldavex.Promise;
 using Taldavex.Functional;
-using UnityEngine;
 
 namespace Taldavex.HardcodedNetworkServiceSample.Network
 {

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Example;
+using Taldavex;
+using Taldavex.Logger;
+using Xunit;
+
+// The crypto key cache and the stand-in server are shared, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Taldavex.Tests
+{
+	static class Helpers
+	{
+		/// <summary>
+		/// The example's Context over a new folder; log entries go to log when given.
+		/// </summary>
+		public static Context NewContext(List<LogData> log = null, IWebHandler webHandler = null)
+		{
+			var folder = Path.Combine(Path.GetTempPath(), "taldavex-tests", Guid.NewGuid().ToString("N"));
+			return new Context(folder, webHandler, log == null ? (Action<LogData>)(entry => { }) : log.Add);
+		}
+
+		/// <summary>
+		/// Pumps the context until done says so, failing after ten seconds.
+		/// </summary>
+		public static void PumpUntil(this Context ctx, Func<bool> done)
+		{
+			var deadline = DateTime.Now.AddSeconds(10);
+			while (!done())
+			{
+				Assert.True(DateTime.Now < deadline, "the context did not get there in time");
+				ctx.Pump();
+				Thread.Sleep(1);
+			}
+		}
+
+		/// <summary>
+		/// Pumps until every coroutine has ended.
+		/// </summary>
+		public static void Drain(this Context ctx)
+		{
+			ctx.PumpUntil(() => !ctx.Pump());
+		}
+	}
+}
