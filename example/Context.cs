@@ -23,11 +23,11 @@ namespace Example
 		private readonly List<Routine> Routines = new List<Routine>();
 		private readonly string DataFolder;
 
-		public Context(string dataFolder, IWebHandler webHandler = null, Action<LogData> writer = null)
+		public Context(string dataFolder, string serverUrl, Action<LogData> writer = null)
 		{
 			DataFolder = dataFolder;
 			Logger = new LoggerAdapter(writer ?? (log => Console.WriteLine("{0:HH:mm:ss} {1} {2}: {3}", log.mTime, log.mLevel, log.mDebug.mMethod, log.mText)));
-			WebHandler = webHandler;
+			WebHandler = new HttpWebHandler(serverUrl);
 			LocalCache = new FileCache(GetAbsolutePath("local"));
 			PersistentCache = new FileCache(GetAbsolutePath("persistent"), true);
 		}

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using MiniJSON;
+using Stubs;
 using Taldavex;
 using Taldavex.Data;
 using Taldavex.Promise;
+using Taldavex.Requests.Network;
+using Taldavex.Requests.Social;
 
 namespace Example
 {
@@ -23,7 +28,8 @@ namespace Example
 		public static void Main()
 		{
 			var dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
-			var ctx = new Context(dataFolder);
+			var server = new GameServer();
+			var ctx = new Context(dataFolder, server.Url);
 			ctx.Logger.Info("Example data in {0}", dataFolder);
 
 			// A promise chain, stepped by the context.
@@ -50,6 +56,27 @@ namespace Example
 				.Then(saved => Console.WriteLine("Encrypted copy holds {0} with score {1}", saved.Name.Get(), saved.Score.Get()))
 				.Done(ctx);
 			PumpAll(ctx);
+
+			// Requests to the stand-in server.
+			server.Reply("GET /r/time", "{\"time\": \"2026-12-13T10:00:00Z\"}");
+			Status.SendTimeRequest(ctx)
+				.Then(response => Console.WriteLine("Server time: {0:u}", response.Result.ThrowOrExtract().Time.ToUniversalTime()))
+				.Done(ctx);
+			Leaderboard.SendHighscoreRequest(ctx, "ada", new List<string> { "bob" }, 1200, "weekly", false)
+				.Then(response => Console.WriteLine("Highscore answer: {0}", Json.Serialize(response.Result.ThrowOrExtract())))
+				.Done(ctx);
+			PumpAll(ctx);
+
+			// Two aliases registered through the server.
+			server.Reply("GET /r/aliases/players/[\"urn:user:1\",\"urn:user:2\"]", "{\"aliases\": {\"urn:user:1\": \"Ada\", \"urn:user:2\": \"Bob\"}}");
+			var aliases = new AliasProvider(ctx, "players");
+			aliases.OnChanged += added => Console.WriteLine("New aliases: {0}", string.Join(", ", added));
+			aliases.Register(ctx, new[] { "urn:user:1", "urn:user:2" }).Done(ctx);
+			PumpAll(ctx);
+			foreach (var alias in aliases.Aliases)
+				Console.WriteLine("Alias {0} = {1}", alias.Key, alias.Value);
+
+			server.Dispose();
 		}
 
 		static void PumpAll(Context ctx)

@@ -4,7 +4,9 @@ using System.IO;
 using System.Threading;
 using Example;
 using Taldavex;
+using Stubs;
 using Taldavex.Logger;
+using Taldavex.Promise;
 using Xunit;
 
 // The crypto key cache and the stand-in server are shared, so tests run one at a time.
@@ -14,13 +16,27 @@ namespace Taldavex.Tests
 {
 	static class Helpers
 	{
+		public static readonly GameServer Server = new GameServer();
+
 		/// <summary>
-		/// The example's Context over a new folder; log entries go to log when given.
+		/// The example's Context over a new folder, sending to the stand-in server; log entries go
+		/// to log when given.
 		/// </summary>
-		public static Context NewContext(List<LogData> log = null, IWebHandler webHandler = null)
+		public static Context NewContext(List<LogData> log = null, string serverUrl = null)
 		{
 			var folder = Path.Combine(Path.GetTempPath(), "taldavex-tests", Guid.NewGuid().ToString("N"));
-			return new Context(folder, webHandler, log == null ? (Action<LogData>)(entry => { }) : log.Add);
+			return new Context(folder, serverUrl ?? Server.Url, log == null ? (Action<LogData>)(entry => { }) : log.Add);
+		}
+
+		/// <summary>
+		/// Steps a request's promise until its Response is in.
+		/// </summary>
+		public static Response<T> Call<T>(this Context ctx, IPromise<Response<T>> promise)
+		{
+			Response<T> response = null;
+			promise.Then(reply => { response = reply; }).Done(ctx);
+			ctx.PumpUntil(() => response != null);
+			return response;
 		}
 
 		/// <summary>

@@ -99,7 +99,7 @@ public static class Test
 		{
 			return new ShowSessionResponse{
 				Session = (string) json["session"],
-				Ttl = (int) json["ttl"],
+				Ttl = (int)(long) json["ttl"],
 			};
 		}
 		private static void AOT_Fix()
