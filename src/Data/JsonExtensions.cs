@@ -35,7 +35,9 @@ namespace Taldavex.Data
                 object value;
                 if (!Group(container, version).TryGetValue(name, out value))
                     return defaultValue;
-                if (value == null || value is T)
+                if (value == null)
+                    return default(T);
+                if (value is T)
                     return (T)value;
 
                 return JsonSerializer.SerializeToElement(value).Deserialize<T>();
