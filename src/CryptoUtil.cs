@@ -14,8 +14,8 @@ namespace Taldavex
     /// </summary>
     public static class CryptoUtil
     {
-        // AES key cache for AES operations. <salt hash, key>
-        static Dictionary<int, byte[]> mCryptoKeys = new Dictionary<int, byte[]>();
+        // AES key cache for AES operations. <salt and secret, key>, used under its own lock.
+        static Dictionary<string, byte[]> mCryptoKeys = new Dictionary<string, byte[]>();
 
         /// <summary>
         /// T must be byte[] or string; strings are encoded as UTF-8. Any other type ends as a
@@ -33,32 +33,27 @@ namespace Taldavex
             Exceptional<byte[]> result = null;
             try
             {
-                // Calculate the hash of the key and salt, so that we
-                // can organize them.
-                int hash = sharedSecret.GetHashCode();
-                // The salt summary is its length plus the sum of its bytes, so salts that are
-                // permutations of each other give the same value.
-                int saltHash = salt.Length;
-                for (int i = 0; i < salt.Length; i++)
-                    saltHash += salt[i];
-                // Different secret and salt pairs can map to the same key slot and then share one
-                // cached key.
-                int mapKey = hash ^ saltHash;
+                // The cache key holds the salt and the secret whole, so each pair has its own slot;
+                // base64 has no ':', so the two parts cannot run together.
+                string mapKey = Convert.ToBase64String(salt) + ":" + sharedSecret;
 
                 // A new instance generates a fresh random IV for each call.
                 aesAlg = new RijndaelManaged();
 
-                if (!mCryptoKeys.ContainsKey(mapKey))
+                lock (mCryptoKeys)
                 {
-                    // The derived key length follows the algorithm's default key size in bits
-                    // divided by eight.
-                    Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
-                    mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
-                }
+                    if (!mCryptoKeys.ContainsKey(mapKey))
+                    {
+                        // The derived key length follows the algorithm's default key size in bits
+                        // divided by eight.
+                        Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
+                        mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
+                    }
 
-                // Get key from cache. We cache the keys, because they are
-                // expensive to calculate (see employed interation amount).
-                aesAlg.Key = mCryptoKeys[mapKey];
+                    // Get key from cache. We cache the keys, because they are
+                    // expensive to calculate (see employed interation amount).
+                    aesAlg.Key = mCryptoKeys[mapKey];
+                }
                 // We write the IV to the encrypted stream, so we will use
                 // a new one each time
 
@@ -122,24 +117,20 @@ namespace Taldavex
 
             try
             {
-                // Calculate the hash of the key and salt, so that we
-                // can organize them.
-                int hash = sharedSecret.GetHashCode();
-                // This must match the summary in EncryptAES exactly or a different key slot is
-                // used.
-                int saltHash = salt.Length;
-                for (int i = 0; i < salt.Length; i++)
-                    saltHash += (int)salt[i];
-                int mapKey = hash ^ saltHash;
+                // This must match the cache key in EncryptAES.
+                string mapKey = Convert.ToBase64String(salt) + ":" + sharedSecret;
 
-                if (!mCryptoKeys.ContainsKey(mapKey))
+                lock (mCryptoKeys)
                 {
-                    Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
-                    mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
-                }
+                    if (!mCryptoKeys.ContainsKey(mapKey))
+                    {
+                        Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
+                        mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
+                    }
 
-                // Get key from cache
-                aesAlg.Key = mCryptoKeys[mapKey];
+                    // Get key from cache
+                    aesAlg.Key = mCryptoKeys[mapKey];
+                }
 
                 // We have a mutable string, so lets get the bytes
                 if (typeof(T) == typeof(byte[]))

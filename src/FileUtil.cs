@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
@@ -12,6 +13,9 @@ namespace Taldavex
 {
     public static partial class FileUtil
     {
+		// One lock per destination path, held for the whole of each save to it.
+		static readonly ConcurrentDictionary<string, object> mSaveLocks = new ConcurrentDictionary<string, object>();
+
 		#region Save File
 		/// <summary>
 		/// Saves a string or byte[]; any other T throws ArgumentException. Null data deletes the
@@ -32,44 +36,46 @@ namespace Taldavex
 
 			var absolutePath = ctx.GetAbsolutePath(relativePath);
 			var pathBackupFile = absolutePath + ".bak";
-			// Every save to one path uses these same two names, so concurrent saves to that path
-			// share them.
+			// Every save to one path uses these same two names, so saves to that path take its
+			// lock below and run one at a time.
 			var pathTempFile = absolutePath + ".temp";
 
-			// Make sure there is no temperary file
-			if (File.Exists(pathTempFile)) File.Delete(pathTempFile);
+			lock (mSaveLocks.GetOrAdd(absolutePath, path => new object())) {
+				// Make sure there is no temperary file
+				if (File.Exists(pathTempFile)) File.Delete(pathTempFile);
 
-			// Saving file content
-			if (data == null) {
-				// Just delete old data if null
-				if (File.Exists(pathBackupFile)) File.Delete(pathBackupFile);
-				if (File.Exists(absolutePath)) File.Delete(absolutePath);
-			}
-			else if (!File.Exists(absolutePath)) {
-				// Simple saving if no file
-				saveFile(absolutePath);
-			}
-			else {
-				// Save temp file,
-				// Move old file to backup,
-				// And then overwrite old file
-				saveFile(pathTempFile);
-				if (File.Exists(pathBackupFile)) File.Delete(pathBackupFile);
-				// Replace moves the temp file into place and the previous content to .bak in one
-				// call. If the process stops before this call, the old file is left intact and
-				// only a .temp file remains, which the next save deletes. Passing true for
-				// ignoreMetadataErrors lets the replace go ahead when attributes cannot be merged.
-				File.Replace(pathTempFile, absolutePath, pathBackupFile, true);
+				// Saving file content
+				if (data == null) {
+					// Just delete old data if null
+					if (File.Exists(pathBackupFile)) File.Delete(pathBackupFile);
+					if (File.Exists(absolutePath)) File.Delete(absolutePath);
+				}
+				else if (!File.Exists(absolutePath)) {
+					// Simple saving if no file
+					saveFile(absolutePath);
+				}
+				else {
+					// Save temp file,
+					// Move old file to backup,
+					// And then overwrite old file
+					saveFile(pathTempFile);
+					if (File.Exists(pathBackupFile)) File.Delete(pathBackupFile);
+					// Replace moves the temp file into place and the previous content to .bak in one
+					// call. If the process stops before this call, the old file is left intact and
+					// only a .temp file remains, which the next save deletes. Passing true for
+					// ignoreMetadataErrors lets the replace go ahead when attributes cannot be merged.
+					File.Replace(pathTempFile, absolutePath, pathBackupFile, true);
 
-				ctx.Logger.Silly("Successfully Saved File : `{0}`", relativePath);
+					ctx.Logger.Silly("Successfully Saved File : `{0}`", relativePath);
 
-				// Try to delete backup file
-				// If, sorry we just let it be there
-				try { File.Delete(pathBackupFile); }
-				catch(Exception ex) {
-					// A failed delete only logs. The leftover .bak is what Load reads when the
-					// main file is missing or fails to parse.
-					ctx.Logger.Warn("Exception occured while deleting `{0}` : `{1}`", pathBackupFile, ex);
+					// Try to delete backup file
+					// If, sorry we just let it be there
+					try { File.Delete(pathBackupFile); }
+					catch(Exception ex) {
+						// A failed delete only logs. The leftover .bak is what Load reads when the
+						// main file is missing or fails to parse.
+						ctx.Logger.Warn("Exception occured while deleting `{0}` : `{1}`", pathBackupFile, ex);
+					}
 				}
 			}
 		}

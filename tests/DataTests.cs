@@ -50,6 +50,7 @@ namespace Taldavex.Tests
 			calculated.Set(3);
 			Assert.Equal(30, cached.Get());
 			Assert.Equal(new[] { 10, 30 }, changes);
+			Assert.Null(new CachedDatum<IComparable>(() => null).Get());
 
 			var container = new Dictionary<string, object>();
 			var versioned = new VersionedDatum<string>(2, "Name", () => "none", container);

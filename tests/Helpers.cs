@@ -9,7 +9,7 @@ using Taldavex.Logger;
 using Taldavex.Promise;
 using Xunit;
 
-// The crypto key cache and the stand-in server are shared, so tests run one at a time.
+// The stand-in server is shared, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Taldavex.Tests

@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Taldavex.Logger;
 using Taldavex.Promise;
 using Xunit;
@@ -32,6 +34,21 @@ namespace Taldavex.Tests
 
 			ctx.Drain();
 			Assert.Equal(new[] { "then n2", "finally n2", "match n2", "catch boom" }, steps);
+
+			// Every catch handler sees the failure, even after another continuation.
+			var failed = Deferred<int>.Failure(new Exception("twice"));
+			failed.Then(x => x + 1);
+			failed.Catch(ex => steps.Add("a " + ex.Message), ex => steps.Add("b " + ex.Message)).Done(ctx);
+			ctx.Drain();
+			Assert.Equal(new[] { "a twice", "b twice" }, steps.Skip(4));
+
+			// A chain on a promise that has already run under Done still ends.
+			var first = Deferred<int>.Success(5);
+			first.Done(ctx);
+			ctx.Drain();
+			first.Then(x => x * 2).Then(x => steps.Add("later " + x)).Done(ctx);
+			ctx.Drain();
+			Assert.Equal("later 10", steps.Last());
 			Assert.Empty(log);
 		}
 
@@ -122,6 +139,11 @@ namespace Taldavex.Tests
 			chain.WaitForCompletion();
 
 			Assert.Equal(7, seen);
+
+			// A coroutine promise that has already finished does not hold the wait.
+			var finished = Count().Promisify<int>();
+			finished.WaitForCompletion();
+			Assert.True(Task.Run(finished.WaitForCompletion).Wait(TimeSpan.FromSeconds(5)));
 		}
 
 		static IEnumerator Count()

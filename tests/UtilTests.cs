@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Example;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Linq;
@@ -54,6 +55,25 @@ namespace Taldavex.Tests
 			Assert.True(wrongSecret.IsLeft || Encoding.UTF8.GetString(wrongSecret.RightValue) != "secret text");
 			Assert.True(CryptoUtil.DecryptAES(cipher.Take(10).ToArray(), "key", salt).IsLeft);
 			Assert.True(CryptoUtil.DecryptAES(cipher.Take(3).ToArray(), "key", salt).IsLeft);
+
+			// A salt with the same bytes in another order derives its own key.
+			var secret = Guid.NewGuid().ToString();
+			CryptoUtil.EncryptAES("first", secret, salt);
+			var swapped = CryptoUtil.EncryptAES("secret text", secret, Encoding.ASCII.GetBytes("aslt-of-eight")).ThrowOrExtract();
+			var crossed = CryptoUtil.DecryptAES(swapped, secret, salt);
+			Assert.True(crossed.IsLeft || Encoding.UTF8.GetString(crossed.RightValue) != "secret text");
+
+			// Threads that need the same new key at once all succeed.
+			for (int round = 0; round < 20; round++)
+			{
+				var shared = Guid.NewGuid().ToString();
+				var start = new Barrier(4);
+				var results = new Functional.Exceptional<byte[]>[4];
+				var threads = Enumerable.Range(0, 4).Select(i => new Thread(() => { start.SignalAndWait(); results[i] = CryptoUtil.EncryptAES("text", shared, salt); })).ToList();
+				threads.ForEach(thread => thread.Start());
+				threads.ForEach(thread => thread.Join());
+				Assert.All(results, result => Assert.False(result.IsLeft));
+			}
 		}
 
 		[Fact]
@@ -130,6 +150,15 @@ namespace Taldavex.Tests
 
 			Assert.Equal("async text", text);
 			Assert.Equal(4L, json["n"]);
+
+			// Saves to one path that overlap all succeed and leave one whole text.
+			var failures = 0;
+			ctx.Save("start", "busy.txt");
+			for (int i = 0; i < 20; i++)
+				ctx.SaveAsync("text " + i, "busy.txt").Catch(ex => failures++).Done(ctx);
+			ctx.Drain();
+			Assert.Equal(0, failures);
+			Assert.StartsWith("text ", ctx.Load("busy.txt").ThrowOrExtract());
 		}
 
 		[Fact]

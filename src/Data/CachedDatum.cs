@@ -63,7 +63,7 @@ namespace Taldavex.Data
 
                 // A null new value counts as a change only when the old one was not null;
                 // otherwise Equals compares them.
-                if (typeof(T).IsClass && newValue == null
+                if (newValue == null
                     ? oldValue != null
                     : !newValue.Equals(oldValue))
                     mOnChanged.Invoke(oldValue, newValue);

@@ -72,7 +72,7 @@ namespace Taldavex.Logger
 		}
 
 		public void Exception(Exception ex) {
-			Error(ex.ToString());
+			Log( LogLevel.Error, ex.ToString(), mStackLevel );
 		}
 
 		#region Log with args

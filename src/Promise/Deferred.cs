@@ -191,12 +191,13 @@ namespace Taldavex.Promise {
 
         // Iterator
         public virtual bool MoveNext() {
-            if(!Completed && mTimeout != -1)
+            if(mTimeout != -1 && !Completed)
                 if(DateTime.Now.Ticks > mTimeout)
                     Reject(new Exception("TimedOut"));
 
-            // retVal starts as mDone and is ANDed with each master's MoveNext, then inverted on
-            // return: this keeps going until done is set and every master stops.
+            // retVal starts as mDone and is ANDed with each master's step, then inverted on
+            // return: this keeps going until done is set, and while a master's step returns false
+            // before that master has completed.
             var retVal = mDone;
             lock (Lock) {
                 var count = mMasterPromises.Count;
@@ -206,7 +207,7 @@ namespace Taldavex.Promise {
                     // pass down our Context
                     p.CurrentContext = CurrentContext;
 
-                    retVal &= p.MoveNext();
+                    retVal &= p.MoveNext() || p.Completed;
                 }
 
                 // We are Completed once we don't have a delay set, or the delay has been passed.
@@ -583,11 +584,9 @@ namespace Taldavex.Promise {
                 Action<Exceptional<T>> finnaly = (result) => {
                                                      Exceptional<System.Object> val;
                                                      try {
-                                                         // Handlers only see failures no earlier callback has
-                                                         // handled. mExceptionHandled is set by
-                                                         // DequeueCallbacks after each always-run callback,
-                                                         // so handlers after the first are skipped.
-                                                         if(!mExceptionHandled && mResult.IsLeft)
+                                                         // Every handler sees the failure, whatever callbacks
+                                                         // ran before it.
+                                                         if(mResult.IsLeft)
                                                             cb(result.LeftValue);
 
                                                          val = Exceptional<object>.Value(null);

@@ -21,14 +21,14 @@ namespace Taldavex.Promise
         }
             
         /// <summary>
-        /// Steps the coroutine once under Lock; returns true without stepping once completed. An
+        /// Steps the coroutine once under Lock; returns false without stepping once completed. An
         /// exception rejects, and end of the routine resolves with the last yielded value.
         /// </summary>
         public override bool MoveNext()
         {
             lock (Lock)
             {
-                if (Completed) return true;
+                if (Completed) return false;
     
                 bool result = false;
 
@@ -47,8 +47,9 @@ namespace Taldavex.Promise
                 }
                 else if (!hasException)
                 {
-                    // Current must be castable to T, otherwise the cast throws.
-                    mLastValue = (T)mCoroutine.Current;
+                    // A value that cannot be cast to T rejects like a throw from the routine.
+                    try { mLastValue = (T)mCoroutine.Current; }
+                    catch (Exception ex) { Reject(ex, null); }
                 }
 
                 // Callbacks run inside the lock, only after completion.
