@@ -20,9 +20,9 @@ namespace Taldavex.Promise
 		IContext CurrentContext { get; set;}
 
 		/// <summary>
-		/// Evaluates the promise and returns whether it is completed.
+		/// Evaluates the promise and returns whether it still needs stepping.
 		/// </summary>
-		/// <returns>Whether the Promise was completed when evaluated.</returns>
+		/// <returns>False once the Promise has finished, true while it still runs.</returns>
 		/// <example>Used for Yield Instructions i.e. "yield return p;".</example>
         new bool MoveNext();
 
