@@ -85,13 +85,10 @@ namespace Taldavex.Requests.Social {
 				"/",
 				global::System.Uri.EscapeDataString(href),
 			});
-			string method = "GET";
-			string url = path;
-			// A GET carries no body, so postData stays null.
-			global::System.Collections.Generic.Dictionary<string, object> postData = null;
+			// A GET carries no body, so the data stays null.
 			// The reply is parsed into Send_deprecated20151022Response. A reply without a
 			// "response" key makes the promise carry the parse exception.
-			return new Request<Send_deprecated20151022Response>(method, url, postData, Send_deprecated20151022Response.ParseJson);
+			return new Request<Send_deprecated20151022Response>("GET", path, null, Send_deprecated20151022Response.ParseJson);
 		}
 		public static IPromise<Response<Send_deprecated20151022Response>> SendSend_deprecated20151022Request(IContext ctx, string recipientId, string template, string href) {
 			var request = Send_deprecated20151022Request(recipientId, template, href);
@@ -165,10 +162,7 @@ namespace Taldavex.Requests.Social {
 				"/",
 				global::System.Uri.EscapeDataString(href),
 			});
-			string method = "GET";
-			string url = path;
-			global::System.Collections.Generic.Dictionary<string, object> postData = null;
-			return new Request<SendResponse>(method, url, postData, SendResponse.ParseJson);
+			return new Request<SendResponse>("GET", path, null, SendResponse.ParseJson);
 		}
 		public static IPromise<Response<SendResponse>> SendSendRequest(IContext ctx, string appId, string recipientId, string template, string href) {
 			var request = SendRequest(appId, recipientId, template, href);

@@ -25,11 +25,8 @@ namespace Taldavex.Requests.StoreReceipt {
 				{ "signature", signature },
 				{ "swrveUser", swrveUser },
 			};
-			string method = "POST";
-			string url = path;
 			// The POST data is the body dictionary, keyed "receipt", "signature" and "swrveUser".
-			global::System.Collections.Generic.Dictionary<string, object> postData = body;
-			return new Request<VerifyReceiptResponse>(method, url, postData, VerifyReceiptResponse.ParseJson);
+			return new Request<VerifyReceiptResponse>("POST", path, body, VerifyReceiptResponse.ParseJson);
 		}
 		public static IPromise<Response<VerifyReceiptResponse>> SendVerifyReceiptRequest(IContext ctx, string receipt, string signature, string swrveUser) {
 			var request = VerifyReceiptRequest(receipt, signature, swrveUser);

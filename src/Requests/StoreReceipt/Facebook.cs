@@ -26,10 +26,7 @@ namespace Taldavex.Requests.StoreReceipt {
 			var body = new global::System.Collections.Generic.Dictionary<string, object> {
 				{ "signedrequest", signedrequest },
 			};
-			string method = "POST";
-			string url = path;
-			global::System.Collections.Generic.Dictionary<string, object> postData = body;
-			return new Request<VerifyReceiptResponse>(method, url, postData, VerifyReceiptResponse.ParseJson);
+			return new Request<VerifyReceiptResponse>("POST", path, body, VerifyReceiptResponse.ParseJson);
 		}
 		public static IPromise<Response<VerifyReceiptResponse>> SendVerifyReceiptRequest(IContext ctx, string signedrequest, string swrveUser) {
 			var request = VerifyReceiptRequest(signedrequest, swrveUser);
@@ -50,12 +47,9 @@ namespace Taldavex.Requests.StoreReceipt {
 				{ "hub.mode", hub_mode },
 				{ "hub.challenge", hub_challenge },
 			};
-			// This is a GET that still passes the dictionary as postData. How it is sent depends
+			// This is a GET that still passes the dictionary as its data. How it is sent depends
 			// on Request.
-			string method = "GET";
-			string url = path;
-			global::System.Collections.Generic.Dictionary<string, object> postData = body;
-			return new Request<CallbackResponse>(method, url, postData, CallbackResponse.ParseJson);
+			return new Request<CallbackResponse>("GET", path, body, CallbackResponse.ParseJson);
 		}
 		public static IPromise<Response<CallbackResponse>> SendCallbackRequest(IContext ctx, string hub_mode, string hub_challenge) {
 			var request = CallbackRequest(hub_mode, hub_challenge);

@@ -25,11 +25,8 @@ namespace Taldavex.Requests.StoreReceipt {
 				{ "receipt", receipt },
 				{ "swrveUser", swrveUser },
 			};
-			string method = "POST";
-			string url = path;
 			// The body carries "production", "receipt" and "swrveUser" as POST data.
-			global::System.Collections.Generic.Dictionary<string, object> postData = body;
-			return new Request<VerifyReceiptResponse>(method, url, postData, VerifyReceiptResponse.ParseJson);
+			return new Request<VerifyReceiptResponse>("POST", path, body, VerifyReceiptResponse.ParseJson);
 		}
 		public static IPromise<Response<VerifyReceiptResponse>> SendVerifyReceiptRequest(IContext ctx, bool production, string receipt, string swrveUser) {
 			var request = VerifyReceiptRequest(production, receipt, swrveUser);

@@ -20,11 +20,8 @@ namespace Taldavex.Requests.User {
 			string path = string.Join("", new string[] {
 				"/r/location",
 			});
-			string method = "GET";
-			string url = path;
-			// A GET without a body, so postData is null.
-			global::System.Collections.Generic.Dictionary<string, object> postData = null;
-			return new Request<ExtractLocationResponse>(method, url, postData, ExtractLocationResponse.ParseJson);
+			// A GET without a body, so the data is null.
+			return new Request<ExtractLocationResponse>("GET", path, null, ExtractLocationResponse.ParseJson);
 		}
 		public static IPromise<Response<ExtractLocationResponse>> SendExtractLocationRequest(IContext ctx) {
 			var request = ExtractLocationRequest();
