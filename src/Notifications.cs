@@ -16,7 +16,7 @@ namespace Taldavex
 			{
 				public static Taldavex.Request<Notifications.DeprecatedNotificationResponse> DeprecatedNotificationRequest(string userId, string targetUserId, long version, string type1, string type2, Dictionary<string, object> content)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
@@ -31,7 +31,7 @@ namespace Taldavex
 						{ "content", content }
 					};
 
-					return new Taldavex.Request<Notifications.DeprecatedNotificationResponse>("POST", stringBuilder, body, Notifications.DeprecatedNotificationResponse.ParseJson);
+					return new Taldavex.Request<Notifications.DeprecatedNotificationResponse>("POST", path, body, Notifications.DeprecatedNotificationResponse.ParseJson);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Notifications.DeprecatedNotificationResponse>> SendDeprecatedNotificationRequest(Taldavex.IContext ctx, string userId, string targetUserId, long version, string type1, string type2, Dictionary<string, object> content)
@@ -45,7 +45,7 @@ namespace Taldavex
 
 				public static Taldavex.Request<Notifications.NotificationResponse> NotificationRequest(string userId, System.Collections.Generic.ICollection<string> targetUserIds, long version, string type1, string type2, Dictionary<string, object> content)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
@@ -59,7 +59,7 @@ namespace Taldavex
 						{ "content", content }
 					};
 
-					return new Taldavex.Request<Notifications.NotificationResponse>("POST", stringBuilder, body, Notifications.NotificationResponse.ParseJson);
+					return new Taldavex.Request<Notifications.NotificationResponse>("POST", path, body, Notifications.NotificationResponse.ParseJson);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Notifications.NotificationResponse>> SendNotificationRequest(Taldavex.IContext ctx, string userId, System.Collections.Generic.ICollection<string> targetUserIds, long version, string type1, string type2, Dictionary<string, object> content)
@@ -73,14 +73,14 @@ namespace Taldavex
 
 				public static Taldavex.Request<Dictionary<string, object>> GetNotificationsRequest(string userId, long maxVersion)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
 						+ System.Uri.EscapeDataString(MiniJSON.Json.Serialize(maxVersion));
 
 
-					return new Taldavex.Request<Dictionary<string, object>>("GET", stringBuilder, null, Request.DoNotParse);
+					return new Taldavex.Request<Dictionary<string, object>>("GET", path, null, Request.DoNotParse);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Dictionary<string, object>>> SendGetNotificationsRequest(Taldavex.IContext ctx, string userId, long maxVersion)
@@ -94,7 +94,7 @@ namespace Taldavex
 
 				public static Taldavex.Request<Dictionary<string, object>> GetFilteredNotificationsRequest(string userId, string notifUserId, long maxVersion)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
@@ -103,7 +103,7 @@ namespace Taldavex
 						+ System.Uri.EscapeDataString(MiniJSON.Json.Serialize(maxVersion));
 
 
-					return new Taldavex.Request<Dictionary<string, object>>("GET", stringBuilder, null, Request.DoNotParse);
+					return new Taldavex.Request<Dictionary<string, object>>("GET", path, null, Request.DoNotParse);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Dictionary<string, object>>> SendGetFilteredNotificationsRequest(Taldavex.IContext ctx, string userId, string notifUserId, long maxVersion)
@@ -117,7 +117,7 @@ namespace Taldavex
 
 				public static Taldavex.Request<Dictionary<string, object>> DeleteNotificationsRequest(string userId, string notifUserId, System.Collections.Generic.ICollection<string> notifIds)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
@@ -127,7 +127,7 @@ namespace Taldavex
 						{ "notifIds", notifIds }
 					};
 
-					return new Taldavex.Request<Dictionary<string, object>>("DELETE", stringBuilder, body, Request.DoNotParse);
+					return new Taldavex.Request<Dictionary<string, object>>("DELETE", path, body, Request.DoNotParse);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Dictionary<string, object>>> SendDeleteNotificationsRequest(Taldavex.IContext ctx, string userId, string notifUserId, System.Collections.Generic.ICollection<string> notifIds)
@@ -141,7 +141,7 @@ namespace Taldavex
 
 				public static Taldavex.Request<Dictionary<string, object>> IgnoreNotificationsRequest(string userId, string notifUserId, System.Collections.Generic.ICollection<string> notifIds)
 				{
-					var stringBuilder = ""
+					var path = ""
 						+ "/r/"
 						+ System.Uri.EscapeDataString(userId)
 						+ "/notifications/"
@@ -151,7 +151,7 @@ namespace Taldavex
 						{ "notifIds", notifIds }
 					};
 
-					return new Taldavex.Request<Dictionary<string, object>>("POST", stringBuilder, body, Request.DoNotParse);
+					return new Taldavex.Request<Dictionary<string, object>>("POST", path, body, Request.DoNotParse);
 				}
 
 				public static Taldavex.Promise.IPromise<Taldavex.Response<Dictionary<string, object>>> SendIgnoreNotificationsRequest(Taldavex.IContext ctx, string userId, string notifUserId, System.Collections.Generic.ICollection<string> notifIds)
