@@ -5,21 +5,21 @@ namespace Taldavex.Data
     /// <summary>
     /// A fixed value; any Set throws.
     /// </summary>
-    public class ConstantDatum<Type> : Datum<Type>
+    public class ConstantDatum<T> : Datum<T>
     {
-        private readonly Type InternalValue;
+        private readonly T InternalValue;
 
-        public ConstantDatum(Type value)
+        public ConstantDatum(T value)
         {
             InternalValue = value;
         }
 
-        public override Type Get()
+        public override T Get()
         {
             return InternalValue;
         }
 
-        protected override void InternalSet(Type newValue)
+        protected override void InternalSet(T newValue)
         {
             throw new NotImplementedException();
         }

@@ -5,16 +5,16 @@ namespace Taldavex.Data
 {
     /** This datum is designed to use an embedded Dictionary<String, Object> as it's internal storage.
      */
-    public class VersionedDatum<Type> : Datum<Type>
+    public class VersionedDatum<T> : Datum<T>
     {
         readonly String Version;
         readonly String Name;
 
-        readonly Func<Type> DefaultValueProvider;
-        readonly JsonExtensions.Getter<Type> Getter;
-        readonly JsonExtensions.Setter<Type> Setter;
+        readonly Func<T> DefaultValueProvider;
+        readonly JsonExtensions.Getter<T> Getter;
+        readonly JsonExtensions.Setter<T> Setter;
 
-        public VersionedDatum(int version, string name, Func<Type> defaultValueProvider, JsonExtensions.Getter<Type> getter, JsonExtensions.Setter<Type> setter)
+        public VersionedDatum(int version, string name, Func<T> defaultValueProvider, JsonExtensions.Getter<T> getter, JsonExtensions.Setter<T> setter)
         {
             // Version 0 uses an empty prefix; others use "v" plus the number, such as "v1".
             Version = version != 0 ? "v" + version : "";
@@ -26,18 +26,18 @@ namespace Taldavex.Data
             Setter = setter;
         }
 
-        public VersionedDatum (int version, string name, Func<Type> defaultValueProvider, IDictionary<string, object> container)
-            : this(version, name, defaultValueProvider, container.GroupGetter<Type>(), container.GroupSetter<Type>())
+        public VersionedDatum (int version, string name, Func<T> defaultValueProvider, IDictionary<string, object> container)
+            : this(version, name, defaultValueProvider, container.GroupGetter<T>(), container.GroupSetter<T>())
         {
         }
 
-        public override Type Get()
+        public override T Get()
         {
             // The default provider runs on every read, even when a value is stored.
             return Getter(Version, Name, DefaultValueProvider());
         }
 
-        protected override void InternalSet(Type newValue)
+        protected override void InternalSet(T newValue)
         {
             Setter(Version, Name, newValue);
         }
