@@ -62,7 +62,7 @@ namespace Taldavex.Data
 
             // At this point, we know we're going to change something.
             
-            Int64 steps = (Int64)Math.Floor((decimal)(delta / regenTicks)); // Amount of full intervals passed.
+            Int64 steps = delta / regenTicks; // Amount of full intervals passed.
             // Only whole intervals are counted, so partial time carries over. With delay 100, last
             // 0 and now 250: two steps, and LastUpdate becomes 200.
             delta = regenTicks * steps;
@@ -72,11 +72,11 @@ namespace Taldavex.Data
             // cap both clamp to the cap and restart the clock at now.
             if (regen < regenAmount || (regenCap-value) < regen)
             {
-                Int32 delta2 = regenCap - value;
+                Int32 regenToCap = regenCap - value;
                 value = regenCap;
                 LastUpdate.Set(now);
 
-                mOnRegen.Invoke(delta2);
+                mOnRegen.Invoke(regenToCap);
             }
             else
             {
