@@ -349,9 +349,7 @@ namespace Taldavex.Promise {
 
             if(PromiseExtensions.mPromiseTraceLevel > 0 && frame == null)
                 frame = new StackFrame(1, true);
-            var retVal = Finally(wrapped, frame);
-
-            return retVal;
+            return Finally(wrapped, frame);
         }
 
         public IPromise<U> ThenAsync<U>(Func<T, IPromise<U>> callback) {
@@ -503,7 +501,7 @@ namespace Taldavex.Promise {
             string trace = "";
             String n = "\n";
             if(traceLevel > 2) {
-                for(int iii = 0; iii < i; iii++)
+                for(int level = 0; level < i; level++)
                     n += "│ ";
 
                 if(traceLevel > 3)
@@ -581,7 +579,7 @@ namespace Taldavex.Promise {
 
                 var last = c == 0;
 
-                Action<Exceptional<T>> finnaly = (result) => {
+                Action<Exceptional<T>> catchHandler = (result) => {
                                                      Exceptional<System.Object> val;
                                                      try {
                                                          // Every handler sees the failure, whatever callbacks
@@ -602,7 +600,7 @@ namespace Taldavex.Promise {
                                                          retVal.Complete(val, frame);
                                                  };
 
-                Finally(finnaly);
+                Finally(catchHandler);
             }
 
             retVal.RegisterMasterPromise(this);

@@ -27,7 +27,7 @@ namespace Taldavex.Promise
         /// </summary>
         public static void LoopPromise( this Taldavex.IContext ctx, Func<IPromise> func, TimeSpan delayBetweenIterations, int maxIterations = -1) {
             if (maxIterations == 0) return;
-            func().Delay(delayBetweenIterations).Then(() => ctx.LoopPromise(func, delayBetweenIterations, maxIterations < 0 ? maxIterations : maxIterations-=1)).Done(ctx, 0f, "loopPromise", null, true);
+            func().Delay(delayBetweenIterations).Then(() => ctx.LoopPromise(func, delayBetweenIterations, maxIterations < 0 ? maxIterations : maxIterations - 1)).Done(ctx, 0f, "loopPromise", null, true);
         }
 
         /// <summary>
