@@ -12,12 +12,12 @@ namespace Taldavex {
     	{
 		}
 
-		#region IDataEntityCache
+		#region SyncDataEntityCache
 		public abstract Functional.Exceptional<T> Get<T>(IContext ctx, string entityId) where T : Data.DataEntity;
 		public abstract void Set(IContext ctx, string entityId, Data.DataEntity entity);
 		#endregion
 
-		#region IAsyncDataEntityCache
+		#region AsyncDataEntityCache
 		IPromise<T> AsyncDataEntityCache.GetAsync<T>(IContext ctx, string entityId) {
 			// Get reports its own failures as an Exceptional, so these come back as an already
 			// completed promise instead of a throw.
