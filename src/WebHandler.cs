@@ -2,8 +2,8 @@ using System.Collections;
 
 namespace Taldavex {
     /// <summary>
-    /// A interface responsible for transfering the <see cref="Request"/> from
-    /// the <see cref="Client"/> to the server.
+    /// An abstract class responsible for transfering the <see cref="Request"/> from
+    /// the client to the server.
     /// </summary>
     public abstract class WebHandler : IWebHandler {
         /// <summary>
