@@ -18,6 +18,31 @@ namespace Taldavex
         static Dictionary<string, byte[]> mCryptoKeys = new Dictionary<string, byte[]>();
 
         /// <summary>
+        /// The key for a secret and salt, derived once and then taken from the cache. The cache key
+        /// holds the salt and the secret whole, so each pair has its own slot; base64 has no ':',
+        /// so the two parts cannot run together.
+        /// </summary>
+        static byte[] CachedKey(string sharedSecret, byte[] salt, int keySize)
+        {
+            string mapKey = Convert.ToBase64String(salt) + ":" + sharedSecret;
+
+            lock (mCryptoKeys)
+            {
+                if (!mCryptoKeys.ContainsKey(mapKey))
+                {
+                    // The derived key length follows the algorithm's default key size in bits
+                    // divided by eight.
+                    Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
+                    mCryptoKeys.Add(mapKey, key.GetBytes(keySize / 8));
+                }
+
+                // Get key from cache. We cache the keys, because they are
+                // expensive to calculate (see employed interation amount).
+                return mCryptoKeys[mapKey];
+            }
+        }
+
+        /// <summary>
         /// T must be byte[] or string; strings are encoded as UTF-8. Any other type ends as a
         /// failed result, not a throw.
         /// </summary>
@@ -33,27 +58,10 @@ namespace Taldavex
             Exceptional<byte[]> result = null;
             try
             {
-                // The cache key holds the salt and the secret whole, so each pair has its own slot;
-                // base64 has no ':', so the two parts cannot run together.
-                string mapKey = Convert.ToBase64String(salt) + ":" + sharedSecret;
-
                 // A new instance generates a fresh random IV for each call.
                 aesAlg = new RijndaelManaged();
 
-                lock (mCryptoKeys)
-                {
-                    if (!mCryptoKeys.ContainsKey(mapKey))
-                    {
-                        // The derived key length follows the algorithm's default key size in bits
-                        // divided by eight.
-                        Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
-                        mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
-                    }
-
-                    // Get key from cache. We cache the keys, because they are
-                    // expensive to calculate (see employed interation amount).
-                    aesAlg.Key = mCryptoKeys[mapKey];
-                }
+                aesAlg.Key = CachedKey(sharedSecret, salt, aesAlg.KeySize);
                 // We write the IV to the encrypted stream, so we will use
                 // a new one each time
 
@@ -117,20 +125,7 @@ namespace Taldavex
 
             try
             {
-                // This must match the cache key in EncryptAES.
-                string mapKey = Convert.ToBase64String(salt) + ":" + sharedSecret;
-
-                lock (mCryptoKeys)
-                {
-                    if (!mCryptoKeys.ContainsKey(mapKey))
-                    {
-                        Rfc2898DeriveBytes key = new Rfc2898DeriveBytes(sharedSecret, salt);
-                        mCryptoKeys.Add(mapKey, key.GetBytes(aesAlg.KeySize / 8));
-                    }
-
-                    // Get key from cache
-                    aesAlg.Key = mCryptoKeys[mapKey];
-                }
+                aesAlg.Key = CachedKey(sharedSecret, salt, aesAlg.KeySize);
 
                 // We have a mutable string, so lets get the bytes
                 if (typeof(T) == typeof(byte[]))
