@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Taldavex.EngineRequests;
 using Taldavex.Functional;
 using System.Security.Cryptography;
 using System.Text;
